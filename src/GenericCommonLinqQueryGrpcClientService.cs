@@ -1,6 +1,6 @@
 using System.Runtime.CompilerServices;
 using BuildingBlocks.CommonLinq.Contracts;
-using BuildingBlocks.CommonLinq.GrpcServer.CommonLinqQueryService;
+using static BuildingBlocks.CommonLinq.GrpcServer.CommonLinqQueryService;
 using Google.Protobuf.WellKnownTypes;
 using Grpc.Core;
 
