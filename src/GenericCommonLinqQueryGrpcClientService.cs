@@ -38,7 +38,7 @@ public class GenericCommonLinqQueryGrpcClientService<TType>
         CommonLinqQueryRequest request,
         [EnumeratorCancellation] CancellationToken cancellationToken = default)
     {
-        var streamResponses =
+        using var streamResponses =
             GetStreamWrappedAny(request, cancellationToken: cancellationToken);
 
         // MoveNext waits for the next server message and returns false once the server finishes,
@@ -51,7 +51,7 @@ public class GenericCommonLinqQueryGrpcClientService<TType>
     public virtual async IAsyncEnumerable<Any> GetStreamAnyAsync(CommonLinqQueryRequest request,
         [EnumeratorCancellation] CancellationToken cancellationToken = default)
     {
-        var streamResponses = GetStreamAny(request, cancellationToken: cancellationToken);
+        using var streamResponses = GetStreamAny(request, cancellationToken: cancellationToken);
         while (await streamResponses.ResponseStream.MoveNext(cancellationToken).ConfigureAwait(false))
             // Yield tyhe current response(imply that enable await foreach by producer).
             yield return streamResponses.ResponseStream.Current;

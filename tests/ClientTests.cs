@@ -10,7 +10,7 @@ namespace BuildingBlocks.CommonLinq.GrpcClient.Tests;
 public class ClientTests : IAsyncLifetime
 {
     readonly WebApplication server =
-        Program.Build(["--urls", "http://127.0.0.1:0", "--records", "apple,banana,blueberry"]);
+        Program.Build(["--urls", "http://127.0.0.1:0", "--records", "apple,banana,blueberry" + string.Concat(Enumerable.Repeat(",x", 99999))]);
     readonly CommonLinqQueryRequest request = new() { Where = "it.StartsWith(\"b\")" };
     ICommonLinqQueryGrpcClientService client = null!;
 
@@ -42,6 +42,14 @@ public class ClientTests : IAsyncLifetime
         Assert.Equal(["banana", "blueberry"], (await client.GetAnyListAsync(request)).Items.Select(Value));
         Assert.Equal("banana", Value((await client.GetWrappedAnyAsync(request)).Item.Item));
         Assert.Equal("banana", Value((await client.GetAnyAsync(request)).Item));
+    }
+
+    [Fact]
+    public async Task LeavingStreamsEarlyEndsTheirCalls()
+    {
+        await foreach (var _ in client.GetStreamWrappedAnyAsync(new())) break;
+        await foreach (var _ in client.GetStreamAnyAsync(new())) break;
+        await server.StopAsync().WaitAsync(TimeSpan.FromSeconds(5));
     }
 
     [Fact]
